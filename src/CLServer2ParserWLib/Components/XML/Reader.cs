@@ -14,7 +14,7 @@ namespace CLServer2ParserWLib.Components.XML
         {
             try
             {
-                var path = (Program.WorkingDir + "\\Settings.xml").Substring(6);
+                var path = Path.Combine(Program.WorkingDir.Substring(5).TrimStart('\\'), "Settings.xml");
                 if (path.Length >= 3 && File.Exists(path))
                 {
                     Variables.SettingsFilePath = path;
@@ -83,6 +83,7 @@ namespace CLServer2ParserWLib.Components.XML
                                 Program.StatsFile = statsFile.Item(0).InnerText;
                             }
 
+                            Variables.MySqlConnStr = Program.MySqlConnStr;
                             return true;
                         }
                     }
