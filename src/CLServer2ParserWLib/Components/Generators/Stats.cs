@@ -15,7 +15,7 @@ namespace CLServer2ParserWLib.Components.Generators
         private static Logger _logger = LogManager.GetCurrentClassLogger();
         public static bool GenerateStatsFile()
         {
-            var path = Path.Combine(Program.StatsFilePath, Program.StatsFile);
+            var path = Program.StatsFilePath + Path.DirectorySeparatorChar + Program.StatsFile;
 							
             var file = new FileInfo(path);
             if (file.Exists)
