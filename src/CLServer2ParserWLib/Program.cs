@@ -23,7 +23,7 @@ namespace CLServer2ParserWLib
         public static string StatsFilePath;
         public static string StatsFile;
 
-        public static string WorkingDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+        public static string WorkingDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         private static bool Init()
         {

@@ -14,7 +14,7 @@ namespace CLServer2ParserWLib.Components.XML
         {
             try
             {
-                var path = Path.Combine(Program.WorkingDir.Substring(5).TrimStart('\\'), "Settings.xml");
+                var path = Path.Combine(Program.WorkingDir, "Settings.xml");
                 if (path.Length >= 3 && File.Exists(path))
                 {
                     Variables.SettingsFilePath = path;
