@@ -70,7 +70,7 @@ namespace CLServer2ParserWLib.Components.Generators
 
                 stopWatch.Stop();
                 var seconds = (decimal)stopWatch.ElapsedMilliseconds;
-                _logger.Info("Dumped " + banknum + " banks in " + (Math.Round(((seconds / 60) - ((decimal)(1e-2))), 2, MidpointRounding.AwayFromZero)) + " seconds");
+                _logger.Info("Dumped " + banknum + " banks in " + (Math.Round(((seconds / 60) - 0.01m), 2, MidpointRounding.AwayFromZero)) + " seconds");
                 stopWatch.Reset();
             }
             //Dump licenses
@@ -94,10 +94,8 @@ namespace CLServer2ParserWLib.Components.Generators
                             puidindx = j;
                     if (puidindx == -1)
                     {
-                        var tmp = new[] {puid, Convert.ToString(list2Dlicnames.Count)};
-                        list2Dpuid.Add(tmp);
-                        var tmp2 = new List<string> { licname };
-                        list2Dlicnames.Add(tmp2);
+                        list2Dpuid.Add(new[] {puid, Convert.ToString(list2Dlicnames.Count)});
+                        list2Dlicnames.Add(new List<string> { licname });
                     }
                     else
                     {
@@ -193,8 +191,7 @@ namespace CLServer2ParserWLib.Components.Generators
                                 }
                                 if (duplicatepuid == -1)
                                 {
-                                    var pipeline = new[] { puid, classname, value };
-                                    list3D[puidindx].Add(pipeline);
+                                    list3D[puidindx].Add(new[] { puid, classname, value });
                                 }
                             }
                         }
@@ -291,8 +288,7 @@ namespace CLServer2ParserWLib.Components.Generators
                                 }
                                 if (duplicatepuid == -1)
                                 {
-                                    var pipeline = new[] { puid, skillname ,skillvalue};
-                                    list3D[puidindx].Add(pipeline);
+                                    list3D[puidindx].Add(new[] { puid, skillname ,skillvalue});
                                 }
                             }
                         }
