@@ -69,8 +69,8 @@ namespace CLServer2ParserWLib.Components.Generators
                 sqf += bankarr;
 
                 stopWatch.Stop();
-                var seconds = (decimal)stopWatch.ElapsedMilliseconds;
-                _logger.Info("Dumped " + banknum + " banks in " + (Math.Round(((seconds / 60) - 0.01m), 2, MidpointRounding.AwayFromZero)) + " seconds");
+                var milliseconds = (decimal)stopWatch.ElapsedMilliseconds;
+                _logger.Info("Dumped " + banknum + " banks in " + (Math.Round(((milliseconds / 60) - 0.01m), 2, MidpointRounding.AwayFromZero)) + " seconds");
                 stopWatch.Reset();
             }
             //Dump licenses
@@ -133,8 +133,8 @@ namespace CLServer2ParserWLib.Components.Generators
                 sqf += licarr;
 
                 stopWatch.Stop();
-                var seconds = (decimal)stopWatch.ElapsedMilliseconds;
-                _logger.Info("Dumped " + lnum + " license records in " + (Math.Round(((seconds / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
+                var milliseconds = (decimal)stopWatch.ElapsedMilliseconds;
+                _logger.Info("Dumped " + lnum + " license records in " + (Math.Round(((milliseconds / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
                 stopWatch.Reset();
             }
             //Dump storages
@@ -179,17 +179,17 @@ namespace CLServer2ParserWLib.Components.Generators
                             }
                             else
                             {
-                                var duplicatepuid = -1;
+                                var duplicateindx = -1;
                                 for (int j = 0; j < list3D.Count; j++)
                                 {
                                     var arrpuid = list3D[j];
                                     for (int z = 0; z < arrpuid.Count; z++)
                                     {
                                         if (arrpuid[z][0] == puid && arrpuid[z][1] == classname)
-                                            duplicatepuid = z;
+                                            duplicateindx = z;
                                     }
                                 }
-                                if (duplicatepuid == -1)
+                                if (duplicateindx == -1)
                                 {
                                     list3D[puidindx].Add(new[] { puid, classname, value });
                                 }
@@ -229,8 +229,8 @@ namespace CLServer2ParserWLib.Components.Generators
                 sqf += storarr;
 
                 stopWatch.Stop();
-                var seconds = (decimal)stopWatch.ElapsedMilliseconds;
-                _logger.Info("Dumped " + snum + " storage records in " + (Math.Round(((seconds / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
+                var milliseconds = (decimal)stopWatch.ElapsedMilliseconds;
+                _logger.Info("Dumped " + snum + " storage records in " + (Math.Round(((milliseconds / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
                 stopWatch.Reset();
             }
             //Dump skills
@@ -276,17 +276,17 @@ namespace CLServer2ParserWLib.Components.Generators
                             }
                             else
                             {
-                                var duplicatepuid = -1;
+                                var duplicateindx = -1;
                                 for (int j = 0; j < list3D.Count; j++)
                                 {
                                     var arrpuid = list3D[j];
                                     for (int z = 0; z < arrpuid.Count; z++)
                                     {
                                         if (arrpuid[z][0] == puid && arrpuid[z][1] == skillname)
-                                            duplicatepuid = z;
+                                            duplicateindx = z;
                                     }
                                 }
-                                if (duplicatepuid == -1)
+                                if (duplicateindx == -1)
                                 {
                                     list3D[puidindx].Add(new[] { puid, skillname ,skillvalue});
                                 }
@@ -324,8 +324,8 @@ namespace CLServer2ParserWLib.Components.Generators
                 sqf += sklarr;
 
                 stopWatch.Stop();
-                var seconds = (decimal)stopWatch.ElapsedMilliseconds;
-                _logger.Info("Dumped " + skillnum + " skills records in " + (Math.Round(((seconds / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
+                var milliseconds = (decimal)stopWatch.ElapsedMilliseconds;
+                _logger.Info("Dumped " + skillnum + " skills records in " + (Math.Round(((milliseconds / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
                 stopWatch.Reset();
             }
             sqf += "\n];\n";
@@ -340,8 +340,8 @@ namespace CLServer2ParserWLib.Components.Generators
                 fs.Close();
 
                 stopWatch.Stop();
-                var d = (decimal)stopWatch.ElapsedMilliseconds;
-                _logger.Info("Wrote statsfile in " + (Math.Round(((d / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
+                var milliseconds = (decimal)stopWatch.ElapsedMilliseconds;
+                _logger.Info("Wrote statsfile in " + (Math.Round(((milliseconds / 60)), 2, MidpointRounding.AwayFromZero)) + " seconds!");
             }
 
             return true;
