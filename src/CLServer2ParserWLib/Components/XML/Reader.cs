@@ -26,11 +26,11 @@ namespace CLServer2ParserWLib.Components.XML
                         doc.XmlResolver = null;
                         doc.Load(path);
 
-                        var statsElement = doc.DocumentElement;
+                        var serverElement = doc.DocumentElement;
 
-                        if (statsElement != null)
+                        if (serverElement != null)
                         {
-                            var mysqlNodes = statsElement.SelectNodes("/Server/MySQL");
+                            var mysqlNodes = serverElement.SelectNodes("/Server/MySQL");
                             if (mysqlNodes != null && mysqlNodes.Count >= 1 && mysqlNodes.Item(0).HasChildNodes)
                             {
 
@@ -70,12 +70,12 @@ namespace CLServer2ParserWLib.Components.XML
                                     }
                                 }
                             }
-                            var statsFileLoc = statsElement.SelectNodes("/Server/StatsFilePath");
+                            var statsFileLoc = serverElement.SelectNodes("/Server/StatsFilePath");
                             if(statsFileLoc != null && statsFileLoc.Count >= 1 && statsFileLoc.Item(0).InnerText.Length >= 1)
                             {
                                 Program.StatsFilePath = statsFileLoc.Item(0).InnerText;
                             }
-                            var statsFile = statsElement.SelectNodes("/Server/StatsFile");
+                            var statsFile = serverElement.SelectNodes("/Server/StatsFile");
                             if (statsFile == null)
                                 return false;
                             if (statsFile.Count >= 1 && statsFile.Item(0).InnerText.Length >= 1)
